@@ -75,6 +75,7 @@ namespace KNmPrcrdWCF
                 try
                 {
                     cliente.ReceiveTimeout = inactividad * 1000;
+                    cliente.NoDelay = true;
                     BinaryReader lector = new BinaryReader(cliente.GetStream());
                     BinaryWriter escritor = new BinaryWriter(cliente.GetStream());
                     String via = null;
@@ -113,7 +114,8 @@ namespace KNmPrcrdWCF
                 }
                 catch (IOException)
                 {
-                    // Inactivity, or the client went away: the session ends.
+                    // Inactivity, or the client went away: the session is aborted.
+                    cliente.Client.LingerState = new LingerOption(true, 0);
                 }
             }
         }
