@@ -38,7 +38,7 @@ namespace KNmPrcrdWCF
             Thread.Sleep(Timeout.Infinite);
         }
 
-        // Starts serving on the port (0: any free one); a session that sends nothing for inactividad seconds is closed.
+        // Starts serving on the port (0: any free one); a session that sends nothing for inactividad seconds is aborted.
         public static Servidor Iniciar(int puerto, int inactividad)
         {
             Servidor servidor = new Servidor(puerto, inactividad);
