@@ -7,7 +7,7 @@ namespace KNmPrcrdBD
     [Guid("7F399487-CAEB-4CA7-9E4D-7CBDBFCCDD14")]
     public interface IKNmPrcrd
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String pStServidor, String pStServicio);
 
         #region "Metodos WCF"
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

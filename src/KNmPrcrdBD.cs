@@ -17,8 +17,8 @@ namespace KNmPrcrdBD
         Object g_data_in;
         Object g_data_out;
         String g_Txterror;
-        String g_valueA;
-        String g_valueB;
+        String g_servidor;
+        String g_servicio;
 
         #endregion
 
@@ -31,19 +31,19 @@ namespace KNmPrcrdBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pStServidor, String pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrcrdWCF> typebuilder = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrcrdWCF>(valueA, valueB);
-            com = typebuilder.Channel;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
+            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrcrdWCF> serviceWrapper = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmPrcrdWCF>(pStServidor, pStServicio);
+            com = serviceWrapper.Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

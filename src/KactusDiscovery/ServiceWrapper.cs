@@ -7,10 +7,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: host:port of the application server; valueB: the service's name.
-        public ServiceWrapper(String valueA, String valueB)
+        // pStServidor: host:port of the application server; pStServicio: the service's name.
+        public ServiceWrapper(String pStServidor, String pStServicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + pStServidor + "/" + pStServicio));
             Channel = factory.CreateChannel();
         }
     }
