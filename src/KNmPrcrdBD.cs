@@ -56,8 +56,8 @@ namespace KNmPrcrdBD
         {
             try
             {
-                object _OwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _OwnerData == null ? System.DBNull.Value : _OwnerData;
+                object resultValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return resultValue == null ? System.DBNull.Value : resultValue;
             }
             catch (FaultException exc)
             {
@@ -66,14 +66,14 @@ namespace KNmPrcrdBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object _OwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _OwnerData == null ? System.DBNull.Value : _OwnerData;
+                object resultValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return resultValue == null ? System.DBNull.Value : resultValue;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object _OwnerData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _OwnerData == null ? System.DBNull.Value : _OwnerData;
+                object resultValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return resultValue == null ? System.DBNull.Value : resultValue;
             }
             catch (Exception exc)
             {
