@@ -605,15 +605,15 @@ namespace KNmPrcrdBD
 
         public void Dispose()
         {
-            if ((com != null))
+            if (com != null)
             {
-                if (((IClientChannel)(com)).State == CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)(com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)(com)).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
