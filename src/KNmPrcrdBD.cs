@@ -422,8 +422,7 @@ namespace KNmPrcrdBD
             try
             {
                 object[] VarParams = (object[])pDataIN;
-                int resultValue = com.GenerarRMT(VarParams);
-                return resultValue;
+                return com.GenerarRMT(VarParams);
             }
             catch (FaultException exc)
             {
