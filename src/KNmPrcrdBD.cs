@@ -469,51 +469,43 @@ namespace KNmPrcrdBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
+            object[] VarParams;
+            object[] VarData;
+
+            int resultValue;
+
+            try
             {
-                object[] VarParams;
-                object[] VarData;
+                VarParams = (object[])pDataIN;
+                resultValue = com.EjecutarSQL(VarParams, out VarData, out pStError);
+                pDataOUT = VarData;
+                return resultValue;
+            }
+            catch (FaultException exc)
+            {
+                throw new System.Runtime.InteropServices.COMException(exc.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
 
-                int resultValue;
+                VarParams = (object[])pDataIN;
+                resultValue = com.EjecutarSQL(VarParams, out VarData, out pStError);
+                pDataOUT = VarData;
+                return resultValue;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
 
-                try
-                {
-                    VarParams = (object[])pDataIN;
-                    resultValue = com.EjecutarSQL(VarParams, out VarData, out pStError);
-                    pDataOUT = VarData;
-                    return resultValue;
-                }
-                catch (FaultException exc)
-                {
-                    throw new System.Runtime.InteropServices.COMException(exc.Message);
-                }
-                catch (CommunicationException)
-                {
-                    InicializaServer();
-
-                    object[] VarParams1;
-                    object[] VarData1;
-                    int resultValue1;
-                    VarParams1 = (object[])pDataIN;
-                    resultValue1 = com.EjecutarSQL(VarParams1, out VarData1, out pStError);
-                    pDataOUT = VarData1;
-                    return resultValue1;
-                }
-                catch (TimeoutException)
-                {
-                    InicializaServer();
-
-                    object[] VarParams1;
-                    object[] VarData1;
-                    int resultValue1;
-                    VarParams1 = (object[])pDataIN;
-                    resultValue1 = com.EjecutarSQL(VarParams1, out VarData1, out pStError);
-                    pDataOUT = VarData1;
-                    return resultValue1;
-                }
-                catch (Exception exc)
-                {
-                    throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + exc.Message);
-                }
+                VarParams = (object[])pDataIN;
+                resultValue = com.EjecutarSQL(VarParams, out VarData, out pStError);
+                pDataOUT = VarData;
+                return resultValue;
+            }
+            catch (Exception exc)
+            {
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + exc.Message);
             }
         }
 
@@ -552,52 +544,43 @@ namespace KNmPrcrdBD
 
         public int Progreso(object pDataIn, out object pDataOut, out string pStError)
         {
+            object[] VarParams;
+            object[] VarData;
+
+            int resultValue;
+
+            try
             {
-                object[] VarParams;
-                object[] VarData;
+                VarParams = (object[])pDataIn;
+                resultValue = com.Progreso(VarParams, out VarData, out pStError);
+                pDataOut = VarData;
+                return resultValue;
+            }
+            catch (FaultException exc)
+            {
+                throw new System.Runtime.InteropServices.COMException(exc.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
 
-                int resultValue;
+                VarParams = (object[])pDataIn;
+                resultValue = com.Progreso(VarParams, out VarData, out pStError);
+                pDataOut = VarData;
+                return resultValue;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
 
-                try
-                {
-                    VarParams = (object[])pDataIn;
-                    resultValue = com.Progreso(VarParams, out VarData, out pStError);
-                    pDataOut = VarData;
-                    return resultValue;
-                }
-                catch (FaultException exc)
-                {
-                    throw new System.Runtime.InteropServices.COMException(exc.Message);
-                }
-                catch (CommunicationException)
-                {
-                    InicializaServer();
-
-                    object[] VarParams1;
-                    object[] VarData1;
-                    int resultValue1;
-                    VarParams1 = (object[])pDataIn;
-                    resultValue1 = com.Progreso(VarParams1, out VarData1, out pStError);
-                    pDataOut = VarData1;
-                    return resultValue1;
-                }
-                catch (TimeoutException)
-                {
-                    InicializaServer();
-
-                    object[] VarParams1;
-                    object[] VarData1;
-                    int resultValue1;
-                    VarParams1 = (object[])pDataIn;
-                    resultValue1 = com.Progreso(VarParams1, out VarData1, out pStError);
-                    pDataOut = VarData1;
-                    return resultValue1;
-                }
-                catch (Exception exc)
-                {
-                    throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + exc.Message);
-                }
-
+                VarParams = (object[])pDataIn;
+                resultValue = com.Progreso(VarParams, out VarData, out pStError);
+                pDataOut = VarData;
+                return resultValue;
+            }
+            catch (Exception exc)
+            {
+                throw new System.Runtime.InteropServices.COMException(exc.GetType().FullName + "  " + exc.Message);
             }
         }
         #endregion
